@@ -1,4 +1,7 @@
+using Melnoren.Zeebe.Hostings;
 using Microsoft.AspNetCore.Hosting;
+
+[assembly: HostingStartup(typeof(ZeebeHostingStartup))]
 
 namespace Melnoren.Zeebe.Hostings;
 

@@ -42,9 +42,9 @@ internal class ZeebeTokenSupplier : IAccessTokenSupplier, ITokenAccess
             return token;
         }
         
-        var client = new HttpClient();
+        using var client = new HttpClient();
         
-        var response = await client.PostAsync(_options.AuthorizationServerUrl, GetContent(), cancellationToken);
+        using var response = await client.PostAsync(_options.AuthorizationServerUrl, GetContent(), cancellationToken);
 
         // Any non-success status becomes a CaughtException with the error code from
         // ZeebeConstants.
@@ -63,13 +63,16 @@ internal class ZeebeTokenSupplier : IAccessTokenSupplier, ITokenAccess
         }
         
         // Caching for 80% of the lifetime renews before expiry; e.g. expires_in 300 gives 240
-        // seconds. A missing expires_in gives 0, so the entry expires at once.
+        // seconds. A missing expires_in gives 0, so the token is not cached at all.
         var expires = model.ExpiresIn * 0.8;
 
-        await _cache.SetStringAsync(ZeebeConstants.DEFAULT_OAUTH_CACHE_KEY, model.AccessToken, new DistributedCacheEntryOptions
+        if (expires > 0)
         {
-            AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(expires)
-        }, cancellationToken);
+            await _cache.SetStringAsync(ZeebeConstants.DEFAULT_OAUTH_CACHE_KEY, model.AccessToken, new DistributedCacheEntryOptions
+            {
+                AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(expires)
+            }, cancellationToken);
+        }
         
         return model.AccessToken;
     }

@@ -25,7 +25,8 @@ internal class ZeebeHandler
     }
 
     /// <summary>
-    /// Returns once the subscription is opened; polling continues on the client's own threads.
+    /// Returns once the subscription is opened; polling continues on the client's own threads until
+    /// the host stops.
     /// </summary>
     internal async Task Start()
     {
@@ -44,7 +45,9 @@ internal class ZeebeHandler
             step = step.FetchVariables(_attribute.FetchVariables);
         }
 
-        step.Open();
+        var worker = step.Open();
+
+        _cancellation.Register(worker.Dispose);
     }
 
     /// <summary>

@@ -11,6 +11,7 @@ var app = builder.Build();
 
 var clientId = app.Configuration["client_id"];
 var clientSecret = app.Configuration["client_secret"];
+var expiresIn = app.Configuration.GetValue("expires_in", 300);
 var tokens = new ConcurrentDictionary<string, bool>();
 var jobs = new Dictionary<long, GatewayJob>();
 
@@ -41,7 +42,7 @@ app.MapPost("/oauth/token", async (HttpRequest request) =>
 
     tokens[token] = true;
 
-    return Results.Json(new { access_token = token, expires_in = 300 });
+    return Results.Json(new { access_token = token, expires_in = expiresIn });
 });
 
 app.MapGet("/topology", () => new { brokers = new[] { new { host = "localhost", partitions = 1 } } });

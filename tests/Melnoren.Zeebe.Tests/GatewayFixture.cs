@@ -5,8 +5,9 @@ using System.Net.Sockets;
 namespace Melnoren.Zeebe.Tests;
 
 /// <summary>
-/// Runs a plain-text gateway stand-in, an https one that asks for OAuth tokens, and the example app
-/// against the plain one, each on a free loopback port; all are ended on dispose.
+/// Runs a plain-text gateway stand-in, two https ones that ask for OAuth tokens (the second gives
+/// expires_in 0), and the example app against the plain one, each on a free loopback port; all are
+/// ended on dispose.
 /// </summary>
 public class GatewayFixture : IDisposable
 {
@@ -16,15 +17,19 @@ public class GatewayFixture : IDisposable
     {
         Start("stubs/ZeebeGateway/ZeebeGateway.dll", $"--urls=http://{PlainGateway}");
         Start("stubs/ZeebeGateway/ZeebeGateway.dll", $"--urls=https://{SecureGateway}", "--client_id=app", "--client_secret=secret");
+        Start("stubs/ZeebeGateway/ZeebeGateway.dll", $"--urls=https://{ExpiringGateway}", "--client_id=app", "--client_secret=secret", "--expires_in=0");
         Start("example/Example.dll", $"--zeebe:gateway={PlainGateway}", "--urls=http://127.0.0.1:0");
 
         WaitUntilListening($"http://{PlainGateway}/");
         WaitUntilListening($"https://{SecureGateway}/");
+        WaitUntilListening($"https://{ExpiringGateway}/");
     }
 
     public string PlainGateway { get; } = $"localhost:{FreePort()}";
 
     public string SecureGateway { get; } = $"localhost:{FreePort()}";
+
+    public string ExpiringGateway { get; } = $"localhost:{FreePort()}";
 
     public static int FreePort()
     {

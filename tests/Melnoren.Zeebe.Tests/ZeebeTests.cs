@@ -60,6 +60,12 @@ public class ZeebeTests : IClassFixture<GatewayFixture>
 
         Assert.NotEmpty(provider.GetRequiredService<IDistributedCache>().GetString("zeebe_oauth_token")!);
 
+        var expiring = Provider(OAuth("oauth/token", "secret", _fixture.ExpiringGateway));
+
+        await expiring.GetRequiredService<IZeebeClient>().TopologyRequest().Send();
+
+        Assert.Null(expiring.GetRequiredService<IDistributedCache>().GetString("zeebe_oauth_token"));
+
         var refused = Provider(OAuth("oauth/token", "wrong")).GetRequiredService<IZeebeClient>();
 
         var exception = await Assert.ThrowsAsync<CaughtException>(() => refused.TopologyRequest().Send());
@@ -83,12 +89,14 @@ public class ZeebeTests : IClassFixture<GatewayFixture>
         Assert.Contains(builder.Services, x => x.ServiceType == typeof(IZeebeClient));
     }
 
-    private (string, string)[] OAuth(string path, string secret)
+    private (string, string)[] OAuth(string path, string secret, string? gateway = null)
     {
+        gateway ??= _fixture.SecureGateway;
+
         return new[]
         {
-            ("zeebe:gateway", _fixture.SecureGateway),
-            ("zeebe:oauth:authorization_server_url", $"https://{_fixture.SecureGateway}/{path}"),
+            ("zeebe:gateway", gateway),
+            ("zeebe:oauth:authorization_server_url", $"https://{gateway}/{path}"),
             ("zeebe:oauth:client_id", "app"),
             ("zeebe:oauth:client_secret", secret)
         };

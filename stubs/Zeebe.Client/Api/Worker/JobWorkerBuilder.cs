@@ -5,9 +5,10 @@ using Zeebe.Client.Impl.Responses;
 
 namespace Zeebe.Client.Api.Worker;
 
-public class JobWorkerBuilder
+public class JobWorkerBuilder : IDisposable
 {
     private readonly ZeebeClient _client;
+    private readonly CancellationTokenSource _stop = new();
     private string _jobType = string.Empty;
     private Func<IJobClient, IJob, Task> _handler = (_, _) => Task.CompletedTask;
     private int _maxJobsActive = 32;
@@ -63,24 +64,31 @@ public class JobWorkerBuilder
     }
 
     /// <summary>
-    /// Returns at once; polling goes on in the background for the life of the process.
+    /// Returns at once; polling goes on in the background until the returned worker is disposed.
     /// </summary>
-    public void Open()
+    public IDisposable Open()
     {
         _ = Task.Run(Poll);
+
+        return this;
+    }
+
+    public void Dispose()
+    {
+        _stop.Cancel();
     }
 
     private async Task Poll()
     {
         var threads = new SemaphoreSlim(_handlerThreads);
 
-        while (true)
+        while (!_stop.IsCancellationRequested)
         {
             try
             {
                 var body = new { type = _jobType, maxJobsActive = _maxJobsActive, timeout = (long)_timeout.TotalMilliseconds, fetchVariables = _fetchVariables };
 
-                var content = await _client.Call("jobs/activate", body, CancellationToken.None);
+                var content = await _client.Call("jobs/activate", body, _stop.Token);
 
                 var jobs = await content.ReadFromJsonAsync<List<Job>>() ?? new List<Job>();
 

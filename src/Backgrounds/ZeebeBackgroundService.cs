@@ -64,10 +64,8 @@ internal class ZeebeBackgroundService : BackgroundService
             return new List<TypeInfo>();
         }
         
-        var types = assembly.DefinedTypes
+        return assembly.DefinedTypes
             .Where(x => x.IsBasedOn(typeof(ZeebeWorker)) && x.HasAttribute<ZeebeTaskAttribute>())
             .ToList();
-
-        return types;
     }
 }
